@@ -70,6 +70,23 @@ namespace WpfAppUpdaterTest1.ViewModels
             Serilog.Log.Information(latestFilePath);
 
             string mBaseDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
+            Uri latestLink = new Uri(latestFilePath);
+            WebClient wc = new WebClient();
+            try
+            {
+                wc.DownloadFile(latestLink, mBaseDir + "latest.xml");
+            }
+            catch (Exception e)
+            {
+                UpdateData.GetInstance().ErrorInfo = "下载最新版本文件失败";
+                UpdateData.GetInstance().MainWindow.MainContent.Content = new UpdateFailed();
+                Serilog.Log.Error(e, "下载最新版本文件失败");
+                throw;
+            }
+            finally
+            {
+                wc.Dispose();//释放资源
+            }
 
             //3.开始读取文件
             Serilog.Log.Information("开始加载latest文件");

@@ -98,7 +98,7 @@ namespace WpfAppUpdaterTest1.ViewModels
                 string otherFilePath = fileAddress.Substring(0, fileAddress.LastIndexOf("\\"));
 
                 // 3.加载新文件列表
-                IEnumerable <XElement> manifest = XDocument.Load("manifest.xml").Descendants();
+                IEnumerable <XElement> manifest = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "manifest.xml").Descendants();
                 List<DownloadFileInfo> files = new List<DownloadFileInfo>();
                 int totalSize = 0;
                 foreach (XElement element in manifest)

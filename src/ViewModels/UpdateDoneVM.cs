@@ -59,6 +59,7 @@ namespace WpfAppUpdaterTest1.ViewModels
             backupPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
             FileHelper.CopyDirectory(currentFilePath, backupPath);
             Serilog.Log.Information("结束更新新文件");
+            RegistHelper.WriteCURegedit("CurrentVersion", UpdateData.GetInstance().LatestVersion);
             Serilog.Log.Information("结束更新注册表");
             OfficeStarter starter = new OfficeStarter();
             starter.StartWPS();
