@@ -10,6 +10,12 @@ namespace WpfAppUpdaterTest1
 {
     public partial class App : Application
     {
+        public App()
+        {
+            //在加载Serilog之前挂上嵌入程序集的解析，这里不能用到Serilog的类型
+            Costura.AssemblyLoader.Attach();
+        }
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
