@@ -49,6 +49,10 @@ namespace WpfAppUpdaterTest1.Helpers
         {
             //打开-->检查key是否存在-->删除key
             RegistryKey _rk = Registry.CurrentUser.OpenSubKey("SOFTWARE", true).OpenSubKey("mine\\WordAddInTest1", true);
+            if (_rk == null)
+            {
+                return;
+            }
 
             foreach (string key in _rk.GetSubKeyNames())
             {

@@ -47,5 +47,20 @@ namespace WpfAppUpdaterTest1.Tests
 
             Assert.Null(Registry.CurrentUser.OpenSubKey(AddInPath + "\\" + name));
         }
+
+        [Fact]
+        public void DeleteCURegistBeforeTheAddInKeyExistsDoesNothing()
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(AddInPath))
+            {
+                // 只删除测试留下的空项，不动插件真实的设置
+                Assert.True(key == null || key.ValueCount + key.SubKeyCount == 0, "the add-in's own settings are here");
+            }
+            Registry.CurrentUser.DeleteSubKeyTree(AddInPath, false);
+
+            RegistHelper.DeleteCURegist(name);
+
+            Assert.Null(Registry.CurrentUser.OpenSubKey(AddInPath));
+        }
     }
 }
