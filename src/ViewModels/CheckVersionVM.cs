@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices.ComTypes;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Automation;
@@ -35,7 +36,13 @@ namespace WpfAppUpdaterTest1.ViewModels
 
         public CheckVersionVM()
         {
-            Handle();
+            //检查中任何异常都显示失败页面，不让界面停在检查页面
+            Handle().ContinueWith(t =>
+            {
+                Serilog.Log.Error(t.Exception, "检查版本异常");
+                UpdateData.GetInstance().ErrorInfo = "检查版本异常" + t.Exception.InnerException.Message;
+                UpdateData.GetInstance().MainWindow.MainContent.Content = new UpdateFailed();
+            }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         private bool NeedUpdate()
@@ -46,7 +53,7 @@ namespace WpfAppUpdaterTest1.ViewModels
             for (int i = 0; i < latesetVersion.Length; i++)
             {
                 int newVer = int.Parse(latesetVersion[i]);
-                int oldVer = int.Parse(currentVersion[i]);
+                int oldVer = i < currentVersion.Length ? int.Parse(currentVersion[i]) : 0;
                 if (newVer > oldVer)
                 {
                     result = true;
@@ -81,7 +88,7 @@ namespace WpfAppUpdaterTest1.ViewModels
                 UpdateData.GetInstance().ErrorInfo = "下载最新版本文件失败";
                 UpdateData.GetInstance().MainWindow.MainContent.Content = new UpdateFailed();
                 Serilog.Log.Error(e, "下载最新版本文件失败");
-                throw;
+                return;
             }
             finally
             {
@@ -131,8 +138,8 @@ namespace WpfAppUpdaterTest1.ViewModels
             {
                 UpdateData.GetInstance().ErrorInfo = "下载文件清单失败";
                 UpdateData.GetInstance().MainWindow.MainContent.Content = new UpdateFailed();
-                Serilog.Log.Error("下载文件清单失败");
-                throw;
+                Serilog.Log.Error(e, "下载文件清单失败");
+                return;
             }
             finally
             {
@@ -155,6 +162,7 @@ namespace WpfAppUpdaterTest1.ViewModels
                 UpdateData.GetInstance().ErrorInfo = "获取产品名称失败";
                 UpdateData.GetInstance().MainWindow.MainContent.Content = new UpdateFailed();
                 Serilog.Log.Error("获取产品名称失败");
+                return;
             }
 
             //6.跳转到升级确认页面或者已是最新版本
