@@ -161,7 +161,6 @@ namespace WpfAppUpdaterTest1.ViewModels
                         catch (Exception e)
                         {
                             Serilog.Log.Information("文件下载异常"+ e.Message);
-                            UpdateData.GetInstance().ErrorInfo = "下载文件异常" + e.Message;
                             throw;//在后台线程不能创建界面，交给外层catch显示失败页面
                         }
                         finally
