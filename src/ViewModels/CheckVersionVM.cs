@@ -1,16 +1,13 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Runtime.InteropServices.ComTypes;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Automation;
 using System.Xml.Linq;
 using Serilog;
 using WpfAppUpdaterTest1.Helpers;
 using WpfAppUpdaterTest1.Views;
-using MessageBox = System.Windows.MessageBox;
 
 namespace WpfAppUpdaterTest1.ViewModels
 {
