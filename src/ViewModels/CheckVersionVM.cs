@@ -45,11 +45,11 @@ namespace WpfAppUpdaterTest1.ViewModels
         private bool NeedUpdate()
         {
             string[] currentVersion = UpdateData.GetInstance().CurrentVersion.ToString().Split('.');
-            string[] latesetVersion = UpdateData.GetInstance().LatestVersion.ToString().Split('.');
+            string[] latestVersion = UpdateData.GetInstance().LatestVersion.ToString().Split('.');
             bool result = false;
-            for (int i = 0; i < latesetVersion.Length; i++)
+            for (int i = 0; i < latestVersion.Length; i++)
             {
-                int newVer = int.Parse(latesetVersion[i]);
+                int newVer = int.Parse(latestVersion[i]);
                 int oldVer = i < currentVersion.Length ? int.Parse(currentVersion[i]) : 0;
                 if (newVer > oldVer)
                 {
@@ -73,12 +73,12 @@ namespace WpfAppUpdaterTest1.ViewModels
             Serilog.Log.Information("开始下载最新版本文件");
             Serilog.Log.Information(latestFilePath);
 
-            string mBaseDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
+            string baseDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
             Uri latestLink = new Uri(latestFilePath);
             WebClient wc = new WebClient();
             try
             {
-                wc.DownloadFile(latestLink, mBaseDir + "latest.xml");
+                wc.DownloadFile(latestLink, baseDir + "latest.xml");
             }
             catch (Exception e)
             {
@@ -94,7 +94,7 @@ namespace WpfAppUpdaterTest1.ViewModels
 
             //3.开始读取文件
             Serilog.Log.Information("开始加载latest文件");
-            XDocument doc = XDocument.Load(mBaseDir + "latest.xml");
+            XDocument doc = XDocument.Load(baseDir + "latest.xml");
             XElement currentElement = doc.Descendants("Branch").FirstOrDefault(x =>
                 x.Attribute("Tag").Value == UpdateData.GetInstance().CurrentBranch);
             Serilog.Log.Information("Branch {0} null", (currentElement == null) ? "=" : "!=");
@@ -129,7 +129,7 @@ namespace WpfAppUpdaterTest1.ViewModels
             WebClient wc2 = new WebClient();
             try
             {
-                wc2.DownloadFile(manifestLink, mBaseDir + "manifest.xml");
+                wc2.DownloadFile(manifestLink, baseDir + "manifest.xml");
             }
             catch (Exception e)
             {
@@ -144,7 +144,7 @@ namespace WpfAppUpdaterTest1.ViewModels
 
             }
 
-            XDocument doc2 = XDocument.Load(mBaseDir + "manifest.xml");
+            XDocument doc2 = XDocument.Load(baseDir + "manifest.xml");
 
             XElement icoElement = doc2.Descendants().FirstOrDefault(e => e.Name.ToString().Contains("file") && e.Attribute("name").Value.Contains(".ico"));
             if (icoElement != null)

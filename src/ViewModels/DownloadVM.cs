@@ -150,13 +150,13 @@ namespace WpfAppUpdaterTest1.ViewModels
                             Directory.CreateDirectory(path);
                         }
 
-                        Uri deLink = new Uri(deployPath);
+                        Uri deployLink = new Uri(deployPath);
                         WebClient wc = new WebClient();
                         try
                         {
-                            Serilog.Log.Information("文件下载链接"+deLink);
+                            Serilog.Log.Information("文件下载链接"+deployLink);
                             Serilog.Log.Information("文件保存地址" + savePath);
-                            wc.DownloadFile(deLink, savePath);
+                            wc.DownloadFile(deployLink, savePath);
                         }
                         catch (Exception e)
                         {
