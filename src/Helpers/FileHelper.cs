@@ -41,7 +41,7 @@ namespace WpfAppUpdaterTest1.Helpers
             List<string> paths = new List<string>();
 
             //查找目录下所有的文件  
-            foreach (string file in Directory.GetFiles(directoryPath).Where(file => !Path.GetFileName(file).StartsWith("~") && Path.GetExtension(file).Equals(".deploy",System.StringComparison.OrdinalIgnoreCase)).ToArray())
+            foreach (string file in Directory.GetFiles(directoryPath).Where(file => !Path.GetFileName(file).StartsWith("~") && Path.GetExtension(file).Equals(".deploy",System.StringComparison.OrdinalIgnoreCase)))
             {         
                 paths.Add(file);
             }

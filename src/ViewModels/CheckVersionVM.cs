@@ -44,8 +44,8 @@ namespace WpfAppUpdaterTest1.ViewModels
 
         private bool NeedUpdate()
         {
-            string[] currentVersion = UpdateData.GetInstance().CurrentVersion.ToString().Split('.');
-            string[] latestVersion = UpdateData.GetInstance().LatestVersion.ToString().Split('.');
+            string[] currentVersion = UpdateData.GetInstance().CurrentVersion.Split('.');
+            string[] latestVersion = UpdateData.GetInstance().LatestVersion.Split('.');
             bool result = false;
             for (int i = 0; i < latestVersion.Length; i++)
             {

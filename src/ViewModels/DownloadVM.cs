@@ -168,7 +168,7 @@ namespace WpfAppUpdaterTest1.ViewModels
                             wc.Dispose();//释放资源
                         }
                         downloadSize += fileInfo.Size;
-                        float per = ((float)downloadSize) / ((float)totalSize);
+                        float per = (float)downloadSize / totalSize;
 
                         Progress = (int)(per * 100);
                     }

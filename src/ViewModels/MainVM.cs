@@ -6,8 +6,8 @@ namespace WpfAppUpdaterTest1.ViewModels
     {
         #region 属性信息
 
-        private System.Windows.Controls.UserControl content;
-        public System.Windows.Controls.UserControl Content
+        private UserControl content;
+        public UserControl Content
         {
             get { return content; }
             set

@@ -76,7 +76,7 @@ namespace WpfAppUpdaterTest1.ViewModels
                 foreach (var process in processes)
                 {
                     UpdateData.GetInstance().RebootMSOffice = true;
-                    Serilog.Log.Information("关闭MSOffice宿主程序" + UpdateData.GetInstance().RebootMSOffice.ToString());
+                    Serilog.Log.Information("关闭MSOffice宿主程序" + UpdateData.GetInstance().RebootMSOffice);
                     process.Kill();
                     process.WaitForExit();//等待Word.exe进程退出  
                 }
