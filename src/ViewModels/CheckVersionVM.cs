@@ -92,7 +92,7 @@ namespace WpfAppUpdaterTest1.ViewModels
                 wc.Dispose();//释放资源
             }
 
-            //3.开始读取文件
+            //开始读取文件
             Serilog.Log.Information("开始加载latest文件");
             XDocument doc = XDocument.Load(baseDir + "latest.xml");
             XElement currentElement = doc.Descendants("Branch").FirstOrDefault(x =>
@@ -121,7 +121,7 @@ namespace WpfAppUpdaterTest1.ViewModels
             Serilog.Log.Information("description = {0}", description);
             Serilog.Log.Information("codebase = {0}", codebase);
 
-            // 4.下载文件清单到本地
+            //下载文件清单到本地
             string manifestFile = UpdateData.GetInstance().DownloadUrl + oemName + "/office/Word/" +
                                   UpdateData.GetInstance().ManifestAdd;
             Serilog.Log.Information("文件清单 = {0}", manifestFile);
@@ -162,7 +162,7 @@ namespace WpfAppUpdaterTest1.ViewModels
                 return;
             }
 
-            //6.跳转到升级确认页面或者已是最新版本
+            //跳转到升级确认页面或者已是最新版本
             await Task.Delay(1000);
             if (NeedUpdate())
             {   

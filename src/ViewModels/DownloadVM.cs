@@ -90,14 +90,14 @@ namespace WpfAppUpdaterTest1.ViewModels
         {
             try
             {
-                //1.拿到新版本路径
+                //拿到新版本路径
                 string oemName = UpdateData.GetInstance().OemName;
                 string fileAddress = UpdateData.GetInstance().DownloadUrl + oemName + "/office/Word/" +
                                      UpdateData.GetInstance().ManifestAdd;
 
                 string otherFilePath = fileAddress.Substring(0, fileAddress.LastIndexOf("\\"));
 
-                // 3.加载新文件列表
+                //加载新文件列表
                 IEnumerable <XElement> manifest = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "manifest.xml").Descendants();
                 List<DownloadFileInfo> files = new List<DownloadFileInfo>();
                 int totalSize = 0;
@@ -128,7 +128,7 @@ namespace WpfAppUpdaterTest1.ViewModels
                 int downloadSize = 0;
 
 
-                //4.下载新文件
+                //下载新文件
                 await Task.Run(() =>
                 {
                     Serilog.Log.Information($"开始删除文件{downloadPath}");
