@@ -121,7 +121,7 @@ namespace WpfAppUpdaterTest1.ViewModels
                     }
                 }
 
-                //下载到downdirectory目录下
+                //下载到update\new目录下
                 String downloadPath = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase,
                     "update\\new");
 
